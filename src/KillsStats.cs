@@ -508,8 +508,8 @@ namespace KillsStats
                     return new StatsData();
                 }
 
-                Dictionary<string, int> dictionary = new Dictionary<string, int>();
-                long num1 = 0;
+                Dictionary<string, int> kinds = new Dictionary<string, int>();
+                long kindsTotal = 0;
 
                 // A file without kbk still passes if the four totals alone add up to the sum. The
                 // result then carries an empty kind dictionary.
@@ -517,27 +517,27 @@ namespace KillsStats
                 {
                     foreach (KeyValuePair<string, int> keyValuePair in statsData.kbk)
                     {
-                        int num2 = keyValuePair.Value - offsetk;
-                        dictionary[keyValuePair.Key] = num2;
-                        num1 += num2;
+                        int kills = keyValuePair.Value - offsetk;
+                        kinds[keyValuePair.Key] = kills;
+                        kindsTotal += kills;
                     }
                 }
 
-                int num3 = statsData.sum - offsetk;
+                int sum = statsData.sum - offsetk;
 
-                int num4 = statsData.tk - offsetk;
-                int num5 = statsData.ne - offsetk;
-                int num6 = statsData.bk - offsetk;
-                int num7 = statsData.cr - offsetk;
+                int tk = statsData.tk - offsetk;
+                int ne = statsData.ne - offsetk;
+                int bk = statsData.bk - offsetk;
+                int cr = statsData.cr - offsetk;
 
                 // The integrity check says the decoded sum must equal tk + ne + bk + cr plus every
                 // decoded kbk value. For example, with tk 10, ne 5, bk 2, cr 1 and one kind at 3,
                 // the file must hold sum 21 + 654321 = 654342.
-                long num8 = (num4 + num5 + num6 + num7) + num1; // This guy verify that json data is not corrupted
+                long expectedSum = tk + ne + bk + cr + kindsTotal; // This guy verify that json data is not corrupted
 
                 // On a mismatch, none of the decoded values are kept. The caller gets an all-zero
                 // StatsData and LoadError is set.
-                if (num3 != num8)
+                if (sum != expectedSum)
                 {
                     this.LoadError = "Read error [2]";
                     return new StatsData();
@@ -551,8 +551,8 @@ namespace KillsStats
                     ne = statsData.ne - offsetk,
                     bk = statsData.bk - offsetk,
                     cr = statsData.cr - offsetk,
-                    kbk = dictionary,
-                    sum = num3
+                    kbk = kinds,
+                    sum = sum
                 };
             }
             catch (Exception)
