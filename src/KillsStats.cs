@@ -340,38 +340,38 @@ namespace KillsStats
             foreach (string key in MainViewModel.TableOrder)
             {
                 string tdesc, tvalues, image;
-                int num;
+                int count;
                 if (key == "bk")
                 {
-                    num = s.bk;
+                    count = s.bk;
                     tvalues = "";
                     tdesc = "Boss Slayer, Maniac";
                     image = "/icoons/default.jpg";
                 }
                 else if (key == "ne")
                 {
-                    num = s.ne;
+                    count = s.ne;
                     tvalues = "";
                     tdesc = "Professional, Maniac";
                     image = "/icoons/default.jpg";
                 }
                 else if (key == "tk")
                 {
-                    num = s.tk;
+                    count = s.tk;
                     tvalues = "";
                     tdesc = "Maniac";
                     image = "/icoons/default.jpg";
                 }
                 else if (key == "cr")
                 {
-                    num = s.cr;
+                    count = s.cr;
                     tvalues = "";
                     tdesc = "Hellhound";
                     image = "/icoons/default.jpg";
                 }
                 else
                 {
-                    num = GetKind(s, key);
+                    count = GetKind(s, key);
                     tvalues = "";
                     switch (key) {
                         case "200000": tdesc = "Professional, Maniac"; image = "/icoons/villager.jpg"; break;
@@ -399,7 +399,7 @@ namespace KillsStats
                 {
                     TableRows.Add(new StatRow("", "", "", "", ""));
                 }
-                TableRows.Add(new StatRow(displayName, num.ToString(), tvalues, tdesc, image));
+                TableRows.Add(new StatRow(displayName, count.ToString(), tvalues, tdesc, image));
             }
         }
         /// <summary>
@@ -407,8 +407,7 @@ namespace KillsStats
         /// </summary>
         private static int GetKind(StatsData s, string key)
         {
-            int num;
-            return !s.kbk.TryGetValue(key, out num) ? 0 : num;
+            return s.kbk.TryGetValue(key, out int count) ? count : 0;
         }
 
         /// <summary>
