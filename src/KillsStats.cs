@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Markup;
 using System.Windows.Navigation;
 using System.Diagnostics;
 using System.IO;
@@ -230,7 +228,7 @@ namespace KillsStats
         /// Sets the order of the table rows. Keys without a DisplayNames entry are shown as the raw
         /// key.
         /// </summary>
-        private static readonly string[] TableOrder = new string[14]
+        private static readonly string[] TableOrder = new string[]
             {
         "200000",
         "200001",
@@ -275,19 +273,19 @@ namespace KillsStats
 
         private void BuildBlocks(StatsData s)
         {
-            EnsureBlock(this.TopBlocks, 0, "Boss Slayer", $"Kill a certain number of bosses \n[{boss_killer_ach_values[0].ToString()}, {boss_killer_ach_values[1].ToString()}, {boss_killer_ach_values[2].ToString()}]", s.bk, GetBossImage(s.bk));
-            EnsureBlock(this.TopBlocks, 1, "Proffesional", $"Kill a certain number of basic enemies \n[{normal_enemies_ach_values[0].ToString()}, {normal_enemies_ach_values[1].ToString()}, {normal_enemies_ach_values[2].ToString()}]", s.ne, GetNormalImage(s.ne));
+            EnsureBlock(this.TopBlocks, 0, "Boss Slayer", $"Kill a certain number of bosses \n[{boss_killer_ach_values[0]}, {boss_killer_ach_values[1]}, {boss_killer_ach_values[2]}]", s.bk, GetBossImage(s.bk));
+            EnsureBlock(this.TopBlocks, 1, "Proffesional", $"Kill a certain number of basic enemies \n[{normal_enemies_ach_values[0]}, {normal_enemies_ach_values[1]}, {normal_enemies_ach_values[2]}]", s.ne, GetNormalImage(s.ne));
 
             // Exterminator adds up three kinds: Novistador, Plaga-Spider and Armadura. Chainsaw
             // Man below adds up two.
             int plaga_n = GetKind(s, "200005") + GetKind(s, "200009") + GetKind(s, "200016");
-            EnsureBlock(this.BottomBlocks, 0, "Exterminator", $"Destroy: Novistador, Plaga-Spider, Armadura \n[{plaga_ach_values[0].ToString()}, {plaga_ach_values[1].ToString()}, {plaga_ach_values[2].ToString()}]", plaga_n, GetMedalImage(plaga_n, "plaga"));
+            EnsureBlock(this.BottomBlocks, 0, "Exterminator", $"Destroy: Novistador, Plaga-Spider, Armadura \n[{plaga_ach_values[0]}, {plaga_ach_values[1]}, {plaga_ach_values[2]}]", plaga_n, GetMedalImage(plaga_n, "plaga"));
 
             int chainsaw_n = GetKind(s, "81109") + GetKind(s, "200003");
-            EnsureBlock(this.BottomBlocks, 1, "Chainsaw Man", $"Kill a certain number of enemies with chainsaws \n[{chainsaw_ach_values[0].ToString()}, {chainsaw_ach_values[1].ToString()}, {chainsaw_ach_values[2].ToString()}]", chainsaw_n, GetMedalImage(chainsaw_n, "chainsaw"));
+            EnsureBlock(this.BottomBlocks, 1, "Chainsaw Man", $"Kill a certain number of enemies with chainsaws \n[{chainsaw_ach_values[0]}, {chainsaw_ach_values[1]}, {chainsaw_ach_values[2]}]", chainsaw_n, GetMedalImage(chainsaw_n, "chainsaw"));
 
-            EnsureBlock(this.BottomBlocks, 2, "Maniac", $"Kill a certain number of enemies of any type \n[{maniac_ach_values[0].ToString()}, {maniac_ach_values[1].ToString()}, {maniac_ach_values[2].ToString()}]", s.tk, GetMedalImage(s.tk, "maniac"));
-            EnsureBlock(this.BottomBlocks, 3, "Hellhound", $"Complete successful runs \n[{completed_runs_ach_values[0].ToString()}, {completed_runs_ach_values[1].ToString()}, {completed_runs_ach_values[2].ToString()}]", s.cr, GetMedalImage(s.cr, "completed_runs"));
+            EnsureBlock(this.BottomBlocks, 2, "Maniac", $"Kill a certain number of enemies of any type \n[{maniac_ach_values[0]}, {maniac_ach_values[1]}, {maniac_ach_values[2]}]", s.tk, GetMedalImage(s.tk, "maniac"));
+            EnsureBlock(this.BottomBlocks, 3, "Hellhound", $"Complete successful runs \n[{completed_runs_ach_values[0]}, {completed_runs_ach_values[1]}, {completed_runs_ach_values[2]}]", s.cr, GetMedalImage(s.cr, "completed_runs"));
         }
 
         /// <summary>
@@ -337,7 +335,7 @@ namespace KillsStats
             // "bk", Bosses
             // "tk", Total kills
             // "cr", Completed Runs
-            foreach (string key in MainViewModel.TableOrder)
+            foreach (string key in TableOrder)
             {
                 string tdesc, tvalues, image;
                 int count;
@@ -429,7 +427,7 @@ namespace KillsStats
         {
             if (k >= normal_enemies_ach_values[0] && k < normal_enemies_ach_values[1])
                 return "/new/normal_enemies_III.png";
-            if (k >= normal_enemies_ach_values[1] & k < normal_enemies_ach_values[2])
+            if (k >= normal_enemies_ach_values[1] && k < normal_enemies_ach_values[2])
                 return "/new/normal_enemies_II.png";
             if (k >= normal_enemies_ach_values[2])
                 return "/new/normal_enemies_I.png";
